@@ -57,7 +57,7 @@ namespace Core {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to SELECT ticket_id, ticket_type, v.scanned, timestamp, lastName, firstName, age, gender from visitor v left join scanHistory s on v.ticket_id = s.ticket_id and s.actionid is null where (v.lastName like &apos;%{0}%&apos; or v.firstName like &apos;%{0}%&apos; or v.gender like &apos;%{0}%&apos; or v.age like &apos;%{0}%&apos; or v.ticket_type like &apos;%{0}%&apos; or v.ticket_id like &apos;%{0}%&apos; or v.scanned like &apos;%{0}%&apos; or s.timestamp like &apos;%{0}%&apos;) {1}.
+        ///   Looks up a localized string similar to SELECT v.ticket_id, ticket_type, v.scanned, timestamp, lastName, firstName, age, gender from visitor v left join scanHistory s on v.ticket_id = s.ticket_id and s.actionid is null where (v.lastName like &apos;%{0}%&apos; or v.firstName like &apos;%{0}%&apos; or v.gender like &apos;%{0}%&apos; or v.age like &apos;%{0}%&apos; or v.ticket_type like &apos;%{0}%&apos; or v.ticket_id like &apos;%{0}%&apos; or v.scanned like &apos;%{0}%&apos; or s.timestamp like &apos;%{0}%&apos;) order by {1}.
         /// </summary>
         internal static string SearchTickets {
             get {
@@ -66,7 +66,7 @@ namespace Core {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to SELECT ticket_id, ticket_type, v.scanned, timestamp, lastName, firstName, age, gender from visitor v left join scanHistory s on v.ticket_id = s.ticket_id and s.actionid is null.
+        ///   Looks up a localized string similar to SELECT v.ticket_id, ticket_type, v.scanned, timestamp, lastName, firstName, age, gender from visitor v left join scanHistory s on v.ticket_id = s.ticket_id and s.actionid is null.
         /// </summary>
         internal static string SelectTickets {
             get {
@@ -75,7 +75,7 @@ namespace Core {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to SELECT ticket_id, ticket_type, v.scanned, timestamp, lastName, firstName, age, gender from visitor v left join scanHistory s on v.ticket_id = s.ticket_id and s.actionid is null {0}.
+        ///   Looks up a localized string similar to SELECT v.ticket_id, ticket_type, v.scanned, timestamp, lastName, firstName, age, gender from visitor v left join scanHistory s on v.ticket_id = s.ticket_id and s.actionid is null order by {0}.
         /// </summary>
         internal static string SelectTicketsWithOrder {
             get {
