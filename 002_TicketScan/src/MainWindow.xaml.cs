@@ -111,6 +111,7 @@ namespace TicketScan
                     iCount++;                        
                 }
 
+                iNumberOfTickets = iCount;
                 FillDataGrid();
 
                 progressbar_ScanProgress.Maximum = iCount; 
@@ -754,6 +755,7 @@ namespace TicketScan
 
         private void updateStatusLabel(string statusText)
         {
+            statusLabel.Content = statusText;
         }
 
         /// <summary>
