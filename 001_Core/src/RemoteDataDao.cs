@@ -41,7 +41,7 @@ namespace Core
                             new Ticket
                                 {
                                     Id = (string) item.Element("ticket_id"),
-                                    TicketType = (string) item.Element("event_ticket_type"),
+                                    TicketType = (string) item.Element("ticket_type"),
                                     FirstName = (string) item.Element("visitor_first_name"),
                                     Surname = (string) item.Element("visitor_last_name"),
                                     BirthYear = (string) item.Element("visitor_birth_year"),
