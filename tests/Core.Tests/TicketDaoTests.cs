@@ -104,6 +104,17 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void UnknownSortNameFallsBackToTicketId()
+        {
+            AddVisitor("R000100002", "Piet", "Bakker", "1985");
+            AddVisitor("R000100001", "Anna", "Jansen", "1990");
+
+            // Before any header click the program sorts by an empty name.
+            Assert.Equal(new[] { "R000100001", "R000100002" }, dao.AvailableTickets(string.Empty, true).Select(t => t.Id));
+            Assert.Equal(new[] { "R000100002", "R000100001" }, dao.SearchTickets("R0001", null, false).Select(t => t.Id));
+        }
+
+        [Fact]
         public void SearchFindsPartOfSurname()
         {
             AddVisitor("R000100001", "Anna", "Bakker", "1990");
