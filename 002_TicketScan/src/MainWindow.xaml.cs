@@ -934,6 +934,8 @@ namespace TicketScan
 
                     dtTicketsGridView.Clear();
                     dataGridView1.ItemsSource = null;
+                    dsImportedData.Reset();
+                    dsTicketTypes.Reset();
 
                     ImportData(Path);
                     File.Delete(Path);
