@@ -566,11 +566,12 @@ namespace TicketScan
                         cmd.Parameters.AddWithValue("@ticket_id", hash);
                         SQLiteDataReader reader2 = cmd.ExecuteReader();
 
-                        // Any row in scanHistory means this ticket was already scanned. Each
-                        // history row plays the error sound and starts the display timer.
+                        // Any row in scanHistory means this ticket was already scanned. Only the
+                        // first history row is read, so the error sound plays and the display timer
+                        // starts once however often the ticket was scanned.
                         if (reader2.HasRows)
                         {
-                            while (reader2.Read())
+                            if (reader2.Read())
                             {
                                 // set red
                                 sndPlayerError.Play();
