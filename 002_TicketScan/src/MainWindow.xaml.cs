@@ -212,8 +212,10 @@ namespace TicketScan
 
         private void ImportData(string file)
         {
-            FileStream streamReader = new FileStream(file, FileMode.Open);
-            ImportData(streamReader);
+            using (FileStream streamReader = new FileStream(file, FileMode.Open))
+            {
+                ImportData(streamReader);
+            }
         }
 
         /// <summary>
