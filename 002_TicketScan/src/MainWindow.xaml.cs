@@ -979,9 +979,11 @@ namespace TicketScan
                 dtTicketsGridView.Clear();
             }
 
+            // The grid turns the column's direction over only after this handler, so a column
+            // that reads ascending here is about to be sorted descending.
             if (direction != null)
             {
-                if (direction == System.ComponentModel.ListSortDirection.Descending)
+                if (direction == System.ComponentModel.ListSortDirection.Ascending)
                 {
                     isAscending = false;
                 }
