@@ -30,7 +30,7 @@ namespace Core
             using (SQLiteConnection conn = new SQLiteConnection(ConnectionString))
             {
                 conn.Open();
-                using (SQLiteTransaction translation = conn.BeginTransaction())
+                using (SQLiteTransaction transaction = conn.BeginTransaction())
                 {
                     try
                     {
@@ -45,7 +45,7 @@ namespace Core
                 }
                 if(rows <=0)
                 {
-                    translation.Rollback();
+                    transaction.Rollback();
                     return false;
                 }
                 
@@ -61,11 +61,11 @@ namespace Core
                     }
                 }
 
-                        translation.Commit();
+                        transaction.Commit();
                     }
                     catch (Exception)
                     {
-                        translation.Rollback();
+                        transaction.Rollback();
                         throw;
                     }
                     finally
@@ -94,7 +94,7 @@ namespace Core
             using (SQLiteConnection conn = new SQLiteConnection(ConnectionString))
             {
                 conn.Open();
-                using (SQLiteTransaction translation = conn.BeginTransaction())
+                using (SQLiteTransaction transaction = conn.BeginTransaction())
                 {
                     try
                     {
@@ -107,7 +107,7 @@ namespace Core
 
                         if (rows <= 0)
                         {
-                            translation.Rollback();
+                            transaction.Rollback();
                             return false;
                         }
 
@@ -131,11 +131,11 @@ namespace Core
                             }
                         }
 
-                        translation.Commit();
+                        transaction.Commit();
                     }
                     catch (Exception)
                     {
-                        translation.Rollback();
+                        transaction.Rollback();
                         throw;
                     }
                     finally

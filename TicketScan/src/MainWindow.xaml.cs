@@ -36,7 +36,7 @@ namespace TicketScan
         private SQLiteConnection sqlCon;
         private SQLiteDataAdapter db;                   //sql data adapter
  
-        private readonly String errrorSound = "";
+        private readonly String errorSound = "";
         private readonly String okSound = "";
         private readonly String exeDir = "";
         private readonly BackgroundWorker worker = new BackgroundWorker();
@@ -77,10 +77,10 @@ namespace TicketScan
 
                 exeDir = GetExeDir();
 
-                errrorSound = exeDir + "/error.wav";
+                errorSound = exeDir + "/error.wav";
                 okSound = exeDir + "/OK.wav";
 
-                sndPlayerError = new System.Media.SoundPlayer(errrorSound);
+                sndPlayerError = new System.Media.SoundPlayer(errorSound);
                 sndPlayerOk = new System.Media.SoundPlayer(okSound);
                             
             }
