@@ -434,7 +434,7 @@ namespace TicketScan
                 if (textBox1.Text.Length == 10)
                 {
                     // set ticket to upper case
-                    string hash = textBox1.Text.ToUpper();
+                    string ticketCode = textBox1.Text.ToUpper();
 
                     // check crypto
                     string search = "";
@@ -452,7 +452,7 @@ namespace TicketScan
                     // the visitor table lookup below.
                     String pattern = "^[a-zA-Z]$";
 
-                    first_char = hash.Substring(0, 1);
+                    first_char = ticketCode.Substring(0, 1);
 
                     // perform regex 
                     if (System.Text.RegularExpressions.Regex.IsMatch(first_char, pattern))
@@ -482,7 +482,7 @@ namespace TicketScan
                                 // the last 5 must equal the first 5 hex digits of
                                 // HMAC-SHA256(message, key of the ticket type) after the letter
                                 // mapping below. Both sides are compared in upper case.
-                                string hashpart = hash.Substring(0, 5);
+                                string hashpart = ticketCode.Substring(0, 5);
 
                                 // Both message and key are taken as ASCII bytes. Characters
                                 // outside ASCII become '?' and would change the result.
@@ -518,10 +518,9 @@ namespace TicketScan
                                 sb.Replace('f', 'l');
                                 sb.Replace('0', 'z');
 
-                                // This also overwrites hashpart. It is not used afterwards.
-                                String ticket_code2 = hashpart = hashpart + sb;
+                                String signedCode = hashpart + sb;
 
-                                if (ticket_code2.ToUpper() == hash.ToUpper())
+                                if (signedCode.ToUpper() == ticketCode.ToUpper())
                                     {
                                         bCryptoChecked = true; label7.Content = "crypto-t";
                                     }
@@ -540,7 +539,7 @@ namespace TicketScan
 
                     cmd.CommandType = CommandType.Text;
                     cmd.CommandText = "SELECT ticket_type from visitor WHERE ticket_id = @ticket_id";
-                    cmd.Parameters.AddWithValue("@ticket_id", hash);
+                    cmd.Parameters.AddWithValue("@ticket_id", ticketCode);
                     SQLiteDataReader reader = cmd.ExecuteReader();
                     Boolean bRowAvailable = reader.HasRows;
 
@@ -565,7 +564,7 @@ namespace TicketScan
                         // continue 
 
                         cmd.CommandText = "SELECT timestamp from scanHistory WHERE ticket_id=@ticket_id";
-                        cmd.Parameters.AddWithValue("@ticket_id", hash);
+                        cmd.Parameters.AddWithValue("@ticket_id", ticketCode);
                         SQLiteDataReader reader2 = cmd.ExecuteReader();
 
                         // Any row in scanHistory means this ticket was already scanned. Only the
@@ -592,25 +591,25 @@ namespace TicketScan
                                 // 2 h 5 min gives "2 uur en 5 minuten geleden", with leading zeros
                                 // removed by the regex. Whole days are not shown, so 26 hours
                                 // reads as 2.
-                                DateTime aa1 = reader2.GetDateTime(0);
+                                DateTime timeScanned = reader2.GetDateTime(0);
 
                                 DateTime now = DateTime.Now;
                                 
-                                TimeSpan d3 = now.Subtract(aa1);
+                                TimeSpan elapsed = now.Subtract(timeScanned);
 
-                                DateTime dateresult = DateTime.MinValue.Add(d3);
+                                DateTime dateresult = DateTime.MinValue.Add(elapsed);
 
                                 String time = "";
-                                if ((d3.TotalHours > 1) && (d3.TotalMinutes > 1))
+                                if ((elapsed.TotalHours > 1) && (elapsed.TotalMinutes > 1))
                                     time = time + Regex.Replace(dateresult.ToString("HH"), "^0", "") + " uur en " + Regex.Replace(dateresult.ToString("mm"), "^0", "") + " minuten geleden";
 
-                                if ((d3.TotalHours > 1) && (d3.TotalMinutes < 1))
+                                if ((elapsed.TotalHours > 1) && (elapsed.TotalMinutes < 1))
                                     time = time + Regex.Replace(dateresult.ToString("HH"), "^0", "") + "uur geleden";
 
-                                if ((d3.TotalHours < 1) && (d3.TotalMinutes > 1))
+                                if ((elapsed.TotalHours < 1) && (elapsed.TotalMinutes > 1))
                                     time = time + Regex.Replace(dateresult.ToString("mm"), "^0", "") + " minuten geleden";
 
-                                if ((d3.TotalHours < 1) && (d3.TotalMinutes < 1))
+                                if ((elapsed.TotalHours < 1) && (elapsed.TotalMinutes < 1))
                                     time = time + Regex.Replace(dateresult.ToString("ss"), "^0", "") + " seconden geleden";
 
                                 label_scanResult.Content = "Ticket al gescand!";
