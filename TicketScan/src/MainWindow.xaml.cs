@@ -34,7 +34,7 @@ namespace TicketScan
         readonly DataSet dsImportedData = new DataSet();
         readonly DataSet dsTicketTypes = new DataSet();
         private SQLiteConnection sqlCon;
-        private SQLiteDataAdapter db;                   //sql data adapter
+        private SQLiteDataAdapter dataAdapter;
  
         private readonly String errorSound = "";
         private readonly String okSound = "";
@@ -392,10 +392,10 @@ namespace TicketScan
 
                 string Query = "SELECT * FROM ticket_types";
 
-               db = new SQLiteDataAdapter(Query, sqlCon);   //create adapter object        
+               dataAdapter = new SQLiteDataAdapter(Query, sqlCon);   //create adapter object        
                 
                 //Populate DataTable from your Database, create dataset               
-                db.Fill(dtTicketTypesGridView);
+                dataAdapter.Fill(dtTicketTypesGridView);
 
                 IList datalist = ((IListSource)this.dtTicketTypesGridView).GetList();
                 dataGridView2.ItemsSource = null;
@@ -852,8 +852,7 @@ namespace TicketScan
             {
 
                 // update changes that were faded out
-                String uppercase = textBox1.Text.ToUpper();
-                textBox2.Text = uppercase;
+                textBox2.Text = textBox1.Text.ToUpper();
 
 
                 border4.Background = border1.BorderBrush;
@@ -926,10 +925,10 @@ namespace TicketScan
                 {
                     // The downloaded text is written to a temp file so it goes through the same
                     // ImportData path as an XML file. The file is deleted after import.
-                    String Path = System.IO.Path.GetTempFileName();
+                    String tempFile = System.IO.Path.GetTempFileName();
 
                     // Write the file
-                    using (StreamWriter streamWriter = new StreamWriter(Path))
+                    using (StreamWriter streamWriter = new StreamWriter(tempFile))
                     {
                         streamWriter.WriteLine(dialog.TicketData);
                     }
@@ -939,8 +938,8 @@ namespace TicketScan
                     dsImportedData.Reset();
                     dsTicketTypes.Reset();
 
-                    ImportData(Path);
-                    File.Delete(Path);
+                    ImportData(tempFile);
+                    File.Delete(tempFile);
 
                 } catch (Exception ex)
                 {
